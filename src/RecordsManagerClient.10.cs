@@ -1,0 +1,25 @@
+using System;
+using System.Linq.Expressions;
+using PriraTor.Connectors.HPRecordsManager.Library.Extensions;
+using PriraTor.Connectors.HPRecordsManager.Library.Localisation;
+using PriraTor.Connectors.HPRecordsManager.Library.Models;
+using Interop.TRIMSDK;
+using TRIM.SDK;
+using PriraTor.Connectors.Sdk.Common;
+
+namespace PriraTor.Connectors.HPRecordsManager.Library
+{
+	public partial class RecordsManagerClient : IRecordsManagerClient, IDisposable
+	{
+        /// <summary>
+        /// Three-way choice so that callers can leave finalising untouched as well as force it on
+        /// or off.
+        /// </summary>
+        enum FinaliseOptions
+        {
+            Ignore,
+            DontFinalise,
+            Finalise
+        }
+    }
+}
