@@ -7,9 +7,6 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
     using System.Windows.Forms;
 
     using PriraTor.Connectors.Sdk.Common;
-    using PriraTor.Connectors.Sdk.Common.Extensions;
-    using PriraTor.Connectors.HPRecordsManager.Interfaces;
-    using PriraTor.Connectors.HPRecordsManager.Service.Interfaces;
     using Interop.TRIMSDK;
 
     //***************************************************************************************

@@ -1,10 +1,8 @@
 using System;
 using System.Linq.Expressions;
 using PriraTor.Connectors.HPRecordsManager.Library.Extensions;
-using PriraTor.Connectors.HPRecordsManager.Library.Localisation;
 using PriraTor.Connectors.HPRecordsManager.Library.Models;
 using Interop.TRIMSDK;
-using TRIM.SDK;
 using PriraTor.Connectors.Sdk.Common;
 
 namespace PriraTor.Connectors.HPRecordsManager.Library

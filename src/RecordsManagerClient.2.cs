@@ -517,7 +517,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
         {
             DateTime initial_record_date_created = record.DateCreated;
 
-            bool result = record.SetDocument(document, true);
+            bool result = record.SetDocument(document, make_new_revision);
 
             // SetDocument can move DateCreated, and from SDK version 92 the earlier value is put
             // back. A date no later than the zero date counts as never set and is left alone, and

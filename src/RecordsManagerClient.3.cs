@@ -1,5 +1,4 @@
 using PriraTor.Connectors.Sdk.Common;
-using PriraTor.Connectors.Sdk.Common.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
-using Eze.Sdk.Logging;
 using Interop.TRIMSDK;
 
 namespace PriraTor.Connectors.HPRecordsManager.Library
@@ -579,7 +578,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 // The property definitions collection is created from its COM class ID instead of
                 // through the database object; SelectAll then loads every definition for the given
                 // object type.
-                PropertyDefs propertyDefs = (PropertyDefs)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("8A35455C-6BCB-11D3-B273-00A0C9FC3DC0")));
+                PropertyDefs propertyDefs = new PropertyDefs();
                 propertyDefs.SelectAll(object_type);
 
                 // Captions are compared without regard to case and the first match wins, so when

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 using PriraTor.Connectors.Sdk.Common;
-using PriraTor.Connectors.Sdk.Common.Resources;
 using System.Windows.Forms;
 
 namespace PriraTor.Connectors.HPRecordsManager.Library

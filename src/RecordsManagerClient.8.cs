@@ -702,7 +702,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 // than LOCATION is treated as a record search.
                 if (object_type.ToUpper() == "LOCATION")
                 {
-                    if (SearchForLocations(search_filters, max_results, out var found_locations, out var error_message)
+                    if (SearchForLocations(search_filters, max_results, out List<Location> found_locations, out var error_message)
                         && found_locations.Count > 0)
                     {
                         switch (return_type)
@@ -718,7 +718,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                         var name = match.Groups[1].Value;
 
                                         // handle default built in system fields
-                                        var prop_value = LOCATION.GetPropertyValueFromName(name, location);
+                                        var prop_value = GetLocationPropertyValue(location, name);
                                         return prop_value ?? "";
                                     })
                                 };
@@ -744,7 +744,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                         var name = match.Groups[1].Value;
 
                                         // handle default built in system fields
-                                        var prop_value = LOCATION.GetPropertyValueFromName(name, definitive_location);
+                                        var prop_value = GetLocationPropertyValue(definitive_location, name);
                                         return prop_value ?? "";
                                     })
                                 };
@@ -761,7 +761,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                             var name = match.Groups[1].Value;
 
                                             // handle default built in system fields
-                                            var prop_value = LOCATION.GetPropertyValueFromName(name, found_location);
+                                            var prop_value = GetLocationPropertyValue(found_location, name);
                                             return prop_value ?? "";
                                         })
                                     )
@@ -796,7 +796,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                         var name = match.Groups[1].Value;
 
                                         // handle default built in system fields
-                                        var prop_value = RECORD.GetPropertyValueFromName(name, record);
+                                        var prop_value = GetRecordPropertyValue(record, name);
                                         return prop_value ?? "";
                                     })
                                 };
@@ -822,7 +822,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                         var name = match.Groups[1].Value;
 
                                         // handle default built in system fields
-                                        var prop_value = RECORD.GetPropertyValueFromName(name, definitive_record);
+                                        var prop_value = GetRecordPropertyValue(definitive_record, name);
                                         return prop_value ?? "";
                                     })
                                 };
@@ -839,7 +839,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                             var name = match.Groups[1].Value;
 
                                             // handle default built in system fields
-                                            var prop_value = RECORD.GetPropertyValueFromName(name, found_record);
+                                            var prop_value = GetRecordPropertyValue(found_record, name);
                                             return prop_value ?? "";
                                         })
                                     )

@@ -114,7 +114,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             break;
 
                         case "DATECREATED":
-                            var created_date_lookup = StringConverter.ConvertToDate(search_filter.Value);
+                            var created_date_lookup = ConvertDateString(search_filter.Value);
                             // The same date is used as both the lower and upper bound, so the
                             // clause covers a single date rather than a range.
                             record_search.AddDateCreatedClause(created_date_lookup, created_date_lookup);
@@ -130,7 +130,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             }
                             else
                             {
-                                var closed_date_lookup = StringConverter.ConvertToDate(search_filter.Value);
+                                var closed_date_lookup = ConvertDateString(search_filter.Value);
                                 record_search.AddDateClosedClause(closed_date_lookup, closed_date_lookup);
                             }
                             break;

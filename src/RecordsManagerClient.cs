@@ -63,8 +63,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                 // The same class id is used in Connect; both create the SDK's database collection
                 // through COM rather than through a typed constructor.
-                var factory = Type.GetTypeFromCLSID(new Guid("8A354542-6BCB-11D3-B273-00A0C9FC3DC0"));
-                foreach (Interop.TRIMSDK.Database database in (Interop.TRIMSDK.Databases)Activator.CreateInstance(factory))
+                foreach (Interop.TRIMSDK.Database database in new Interop.TRIMSDK.Databases())
                 {
                     // Only valid databases are returned, so ids and names always stay the same
                     // length and index i in one matches index i in the other.
@@ -116,8 +115,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 Disconnect();
 
                 // Attempt to Connect to the database
-                var factory = Type.GetTypeFromCLSID(new Guid("8A354542-6BCB-11D3-B273-00A0C9FC3DC0"));
-                var databases = (Interop.TRIMSDK.Databases)Activator.CreateInstance(factory);
+                var databases = new Interop.TRIMSDK.Databases();
                 // The id match ignores case, matching the case-insensitive comparison in
                 // IsDatabaseConnected; the first match wins if ids differ only in case.
                 this._database = databases.Cast<Interop.TRIMSDK.Database>().FirstOrDefault(i => string.Equals(i.Id, database_id, StringComparison.CurrentCultureIgnoreCase));
@@ -320,8 +318,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 if (proceed)
                 {
                     _debugLog.LogInfoNormalMessage("Document.SetAsFile " + document_path);
-                    var factory = Type.GetTypeFromCLSID(new Guid("8A35454E-6BCB-11D3-B273-00A0C9FC3DC0"));
-                    InputDocument file = (InputDocument)Activator.CreateInstance(factory);
+                    InputDocument file = new InputDocument();
                     file.SetAsFile(document_path);
 
                     _debugLog.LogInfoNormalMessage("Executing Record.SetDocument");
@@ -526,8 +523,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                     // Add the revised version
                     _debugLog.LogInfoNormalMessage("Document.SetAsFile " + document_path);
-                    var factory = Type.GetTypeFromCLSID(new Guid("8A35454E-6BCB-11D3-B273-00A0C9FC3DC0"));
-                    InputDocument file = (InputDocument)Activator.CreateInstance(factory);
+                    InputDocument file = new InputDocument();
                     file.SetAsFile(document_path);
 
                     _debugLog.LogInfoNormalMessage("Executing Record.SetDocument");
@@ -809,8 +805,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     if (File.Exists(document_path))
                     {
                         _debugLog.LogInfoNormalMessage("Setting document file");
-                        var factory = Type.GetTypeFromCLSID(new Guid("8A35454E-6BCB-11D3-B273-00A0C9FC3DC0"));
-                        InputDocument file = (InputDocument)Activator.CreateInstance(factory);
+                        InputDocument file = new InputDocument();
                         file.SetAsFile(document_path);
                         if (!trim_record.SetDocument(file, false, false, ""))
                         {

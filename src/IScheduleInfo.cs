@@ -1,0 +1,11 @@
+namespace PriraTor.Connectors.HPRecordsManager.Library
+{
+    /// <summary>
+    /// Retention schedule name and uri.
+    /// </summary>
+    public interface IScheduleInfo
+    {
+        string Name { get; }
+        int Uri { get; }
+    }
+}
