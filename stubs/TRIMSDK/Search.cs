@@ -211,9 +211,12 @@ namespace Interop.TRIMSDK
             return _cursor < _results.Count ? _results[_cursor++] : null;
         }
 
+        /// <summary>
+        /// Runs the search again, so a saved search gives the records stored now.
+        /// </summary>
         public Records GetRecords()
         {
-            if (_results == null) Start();
+            Start();
             var records = new Records();
             records.Select(_results);
             return records;
