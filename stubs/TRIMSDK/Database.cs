@@ -126,7 +126,7 @@ namespace Interop.TRIMSDK
         public RecordSearch NewRecordSearch()
         {
             Ok();
-            return new RecordSearch();
+            return new RecordSearch { DatabaseId = Id };
         }
 
         #endregion

@@ -236,6 +236,7 @@ namespace Interop.TRIMSDK
     {
         public void SelectContentsOf(Record container)
         {
+            if (container == null) throw new ArgumentNullException(nameof(container), "A container record is required.");
             Select(Source.Where(r => r.Container == container));
         }
     }
