@@ -183,6 +183,9 @@ namespace Interop.TRIMSDK
         private RecordType _purposeRecordType;
         private string _searchString;
 
+        /// <summary>
+        /// Offers the classifications for the purpose's record type, each bound to this database.
+        /// </summary>
         internal override bool Filter(Classification item)
         {
             item.Database = Database;

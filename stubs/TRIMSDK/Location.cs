@@ -86,17 +86,22 @@ namespace Interop.TRIMSDK
         public etEAddressType EAddressType { get; set; }
     }
 
-    public class LocEAddresses
+    /// <summary>
+    /// A location's own list of addresses.
+    /// </summary>
+    public abstract class AddressList<T> where T : new()
     {
-        internal readonly List<LocEAddress> Items = new List<LocEAddress>();
+        internal readonly List<T> Items = new List<T>();
 
-        public LocEAddress New()
+        public T New()
         {
-            var address = new LocEAddress();
+            var address = new T();
             Items.Add(address);
             return address;
         }
     }
+
+    public class LocEAddresses : AddressList<LocEAddress> { }
 
     public class LocAddress
     {
@@ -109,17 +114,7 @@ namespace Interop.TRIMSDK
         public string Country { get; set; }
     }
 
-    public class LocAddresses
-    {
-        internal readonly List<LocAddress> Items = new List<LocAddress>();
-
-        public LocAddress New()
-        {
-            var address = new LocAddress();
-            Items.Add(address);
-            return address;
-        }
-    }
+    public class LocAddresses : AddressList<LocAddress> { }
 
     /// <summary>
     /// The Select calls named "And" narrow the current selection; the others replace it.
