@@ -575,7 +575,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
             PropertyDef propertyDef = null;
             try
             {
-                // The property definitions collection is created from its COM class ID instead of
+                // The property definitions collection is created from its SDK class instead of
                 // through the database object; SelectAll then loads every definition for the given
                 // object type.
                 PropertyDefs propertyDefs = new PropertyDefs();

@@ -61,8 +61,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
             {
                 _debugLog.LogInfoDetailMessage("Getting database names");
 
-                // The same class id is used in Connect; both create the SDK's database collection
-                // through COM rather than through a typed constructor.
+                // Connect creates the SDK's database collection the same way.
                 foreach (Interop.TRIMSDK.Database database in new Interop.TRIMSDK.Databases())
                 {
                     // Only valid databases are returned, so ids and names always stay the same
