@@ -15,7 +15,7 @@ namespace Interop.TRIMSDK
         }
     }
 
-    public class Database : Interop.TRIMSDK82.Database
+    public class Database : ErrorReporting, Interop.TRIMSDK82.Database
     {
         private string _login;
 
@@ -25,8 +25,6 @@ namespace Interop.TRIMSDK
         public bool Valid { get; set; }
         public bool IsValid => Valid;
         public bool IsConnected { get; private set; }
-        public int ErrorCode { get; private set; }
-        public string ErrorMessage { get; private set; } = "";
 
         internal Store Store => Store.Instance;
 
@@ -56,20 +54,6 @@ namespace Interop.TRIMSDK
         public void Disconnect()
         {
             IsConnected = false;
-        }
-
-        private bool Ok()
-        {
-            ErrorCode = 0;
-            ErrorMessage = "";
-            return true;
-        }
-
-        private bool Fail(string message)
-        {
-            ErrorCode = 1;
-            ErrorMessage = message;
-            return false;
         }
 
         private T Get<T>(object key, string what) where T : BaseObject

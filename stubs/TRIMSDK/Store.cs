@@ -121,21 +121,12 @@ namespace Interop.TRIMSDK
     }
 
     /// <summary>
-    /// What every stored object has: a uri, the error of its last call, user fields and
-    /// properties by property definition id.
+    /// The error of an object's last call, as every SDK object reports it.
     /// </summary>
-    public abstract class BaseObject : IBaseObject
+    public abstract class ErrorReporting
     {
-        private readonly Dictionary<string, object> _userFields = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<int, object> _properties = new Dictionary<int, object>();
-
-        public int Uri { get; internal set; }
         public int ErrorCode { get; private set; }
         public string ErrorMessage { get; private set; } = "";
-        public abstract btyBaseObjectTypes Type { get; }
-        public bool Favourite { get; set; }
-        internal virtual IEnumerable<string> Names => new string[0];
-        internal Store Store => Store.Instance;
 
         internal bool Ok()
         {
@@ -150,6 +141,22 @@ namespace Interop.TRIMSDK
             ErrorMessage = message;
             return false;
         }
+    }
+
+    /// <summary>
+    /// What every stored object has: a uri, the error of its last call, user fields and
+    /// properties by property definition id.
+    /// </summary>
+    public abstract class BaseObject : ErrorReporting, IBaseObject
+    {
+        private readonly Dictionary<string, object> _userFields = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<int, object> _properties = new Dictionary<int, object>();
+
+        public int Uri { get; internal set; }
+        public abstract btyBaseObjectTypes Type { get; }
+        public bool Favourite { get; set; }
+        internal virtual IEnumerable<string> Names => new string[0];
+        internal Store Store => Store.Instance;
 
         internal virtual void LoadChild(XElement child)
         {
