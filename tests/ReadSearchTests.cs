@@ -246,6 +246,7 @@ namespace RecordsManagerClient.Tests
                 Assert.DoesNotContain("D4", open);
                 Assert.Contains("D3", Numbers(client, 10, null, Filter("Page Count", "12")));
                 Assert.Contains("F1", Numbers(client, 10, null, Filter("Case Officer", "Smith, John -lu 1")));
+                Assert.Equal(new[] { "D3" }, Numbers(client, 10, null, Filter("Review Date", "2025-04-03")));
             }
         }
 

@@ -45,11 +45,11 @@ namespace RecordsManagerClient.Tests
             return record_info;
         }
 
-        private IRecordInfo Upload(UploadFieldDictionary fields, bool create_missing_containers = false)
+        private IRecordInfo Upload(UploadFieldDictionary fields, bool create_missing_containers = false, bool latest_file_part_when_closed = false)
         {
             IRecordInfo record_info;
             string path = TestSupport.WriteFile("upload.txt", "uploaded content");
-            _client.UploadDocument(path, fields, "Folder", create_missing_containers, true, false, out _error, out record_info);
+            _client.UploadDocument(path, fields, "Folder", create_missing_containers, true, latest_file_part_when_closed, out _error, out record_info);
             return record_info;
         }
 
@@ -179,6 +179,16 @@ namespace RecordsManagerClient.Tests
 
             Assert.Null(Upload(Fields("Container New", "Folder||Missing " + title), false));
             Assert.Equal("Search by container title 'Missing " + title + "' found 0 results", _error);
+        }
+
+        [Fact]
+        public void UploadDocumentIntoAClosedPartGoesToTheLatestPartWhenAsked()
+        {
+            IRecordInfo latest = Upload(Fields("Container", "F6"), false, true), given = Upload(Fields("Container", "F6"));
+
+            Assert.True(latest != null && given != null, _error);
+            Assert.Equal("F7", _client.GetRecordFieldValue(latest.Number, "Container"));
+            Assert.Equal("F6", _client.GetRecordFieldValue(given.Number, "Container"));
         }
 
         [Fact]

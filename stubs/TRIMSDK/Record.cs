@@ -235,7 +235,6 @@ namespace Interop.TRIMSDK
             else
                 Revisions[Revisions.Count - 1] = stored;
             if (!keep_checked_out) CheckedOutPath = "";
-            if (string.IsNullOrWhiteSpace(TypedTitle)) TypedTitle = Path.GetFileNameWithoutExtension(document.FilePath);
             DateModified = DateTime.Now;
             return true;
         }

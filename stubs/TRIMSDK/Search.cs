@@ -151,8 +151,8 @@ namespace Interop.TRIMSDK
         }
 
         /// <summary>
-        /// Numbers and booleans compare between the two values; other formats compare as text,
-        /// an object field by the uri it holds.
+        /// Text compares as text; other formats compare by their typed value (a Date field by its
+        /// day), between the two values when a second is given, an object field by the uri it holds.
         /// </summary>
         public void AddUserFieldClause(FieldDefinition field, object value, object value_to = null)
         {
@@ -160,13 +160,32 @@ namespace Interop.TRIMSDK
             {
                 object stored = r.GetUserField(field);
                 if (stored == null) return false;
-                if (value_to != null && value_to != System.Type.Missing && !(stored is string))
+                if (stored is string)
+                    return string.Equals((string)stored, Convert.ToString(value, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
+                object from = Typed(field, value);
+                object to = value_to == null || value_to == System.Type.Missing ? from : Typed(field, value_to);
+                if (from == null || to == null) return false;
+                if (field.Format == ufUserFieldFormats.ufDate)
                 {
-                    var comparable = (IComparable)stored;
-                    return comparable.CompareTo(field.ToStoredValue(value)) >= 0 && comparable.CompareTo(field.ToStoredValue(value_to)) <= 0;
+                    stored = ((DateTime)stored).Date;
+                    from = ((DateTime)from).Date;
+                    to = ((DateTime)to).Date;
                 }
-                return string.Equals(Convert.ToString(stored, CultureInfo.InvariantCulture), Convert.ToString(value, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
+                var comparable = (IComparable)stored;
+                return comparable.CompareTo(from) >= 0 && comparable.CompareTo(to) <= 0;
             });
+        }
+
+        private static object Typed(FieldDefinition field, object value)
+        {
+            try
+            {
+                return field.ToStoredValue(value);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return null;
+            }
         }
 
         /// <summary>

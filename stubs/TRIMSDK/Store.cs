@@ -20,6 +20,7 @@ namespace Interop.TRIMSDK
         internal readonly List<Database> Databases = new List<Database>();
         internal readonly List<BaseObject> Objects = new List<BaseObject>();
         internal string CurrentLogin;
+        private readonly Dictionary<Type, int> _lastUris = new Dictionary<Type, int>();
 
         internal static Store Instance
         {
@@ -56,10 +57,17 @@ namespace Interop.TRIMSDK
             return All<T>().FirstOrDefault(o => o.Names.Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)));
         }
 
+        /// <summary>
+        /// A new uri is one more than the highest ever given for the type, so a deleted object's
+        /// uri is never given again.
+        /// </summary>
         internal void Add(BaseObject item)
         {
-            var same_type = Objects.Where(o => o.GetType() == item.GetType());
-            item.Uri = same_type.Any() ? same_type.Max(o => o.Uri) + 1 : 1;
+            int last, given;
+            last = Objects.Where(o => o.GetType() == item.GetType()).Select(o => o.Uri).DefaultIfEmpty(0).Max();
+            if (_lastUris.TryGetValue(item.GetType(), out given)) last = Math.Max(last, given);
+            item.Uri = last + 1;
+            _lastUris[item.GetType()] = item.Uri;
             Objects.Add(item);
         }
 
