@@ -100,9 +100,6 @@ namespace Interop.TRIMSDK
         public Location AddresseeLoc { get { return GetContact(ctContactType.ctAddressee); } set { AttachContact(value, ctContactType.ctAddressee, true, DateTime.Now); } }
         public Location ClientLoc { get { return GetContact(ctContactType.ctClient); } set { AttachContact(value, ctContactType.ctClient, true, DateTime.Now); } }
         public Location OtherLoc { get { return GetContact(ctContactType.ctOther); } set { AttachContact(value, ctContactType.ctOther, true, DateTime.Now); } }
-        public Location CurrentLoc => GetLocation(rlRecordLocationType.rlCurrent);
-        public Location HomeLoc => GetLocation(rlRecordLocationType.rlHome);
-        public Location OwnerLoc => GetLocation(rlRecordLocationType.rlOwner);
 
         private Location GetContact(ctContactType contact_type)
         {

@@ -19,7 +19,7 @@ namespace Interop.TRIMSDK
         public Workflow NewWorkflow(Record reference_document)
         {
             Ok();
-            var workflow = new Workflow { Template = this };
+            var workflow = new Workflow();
             workflow.Activities.AddRange(Activities.Select((a, i) => new Activity
             {
                 Name = a.Name, AssignedTo = a.AssignedTo, State = i == 0 ? wasActivityStates.wasReadyToStart : wasActivityStates.wasNotReady
@@ -43,7 +43,6 @@ namespace Interop.TRIMSDK
         internal readonly List<Activity> Activities = new List<Activity>();
 
         public override btyBaseObjectTypes Type => btyBaseObjectTypes.btyWorkflow;
-        public WorkflowTemplate Template { get; set; }
         public string JobNumber { get; set; }
         public WkfDocuments WkfDocuments { get; } = new WkfDocuments();
         public int ActivityCount => Activities.Count;
