@@ -101,6 +101,21 @@ namespace Interop.TRIMSDK
                     return text;
             }
         }
+
+        /// <summary>
+        /// The value in the field's format, or null when it does not fit the format.
+        /// </summary>
+        internal object TryStoredValue(object value)
+        {
+            try
+            {
+                return ToStoredValue(value);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return null;
+            }
+        }
     }
 
     public class FieldDefinitions : TrimCollection<FieldDefinition> { }

@@ -162,8 +162,8 @@ namespace Interop.TRIMSDK
                 if (stored == null) return false;
                 if (stored is string)
                     return string.Equals((string)stored, Convert.ToString(value, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
-                object from = Typed(field, value);
-                object to = value_to == null || value_to == System.Type.Missing ? from : Typed(field, value_to);
+                object from = field.TryStoredValue(value);
+                object to = value_to == null || value_to == System.Type.Missing ? from : field.TryStoredValue(value_to);
                 if (from == null || to == null) return false;
                 if (field.Format == ufUserFieldFormats.ufDate)
                 {
@@ -174,18 +174,6 @@ namespace Interop.TRIMSDK
                 var comparable = (IComparable)stored;
                 return comparable.CompareTo(from) >= 0 && comparable.CompareTo(to) <= 0;
             });
-        }
-
-        private static object Typed(FieldDefinition field, object value)
-        {
-            try
-            {
-                return field.ToStoredValue(value);
-            }
-            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
-            {
-                return null;
-            }
         }
 
         /// <summary>

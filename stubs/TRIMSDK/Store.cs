@@ -63,11 +63,9 @@ namespace Interop.TRIMSDK
         /// </summary>
         internal void Add(BaseObject item)
         {
-            int last, given;
-            last = Objects.Where(o => o.GetType() == item.GetType()).Select(o => o.Uri).DefaultIfEmpty(0).Max();
-            if (_lastUris.TryGetValue(item.GetType(), out given)) last = Math.Max(last, given);
-            item.Uri = last + 1;
-            _lastUris[item.GetType()] = item.Uri;
+            int given;
+            _lastUris.TryGetValue(item.GetType(), out given);
+            item.Uri = _lastUris[item.GetType()] = Math.Max(given, Objects.Where(o => o.GetType() == item.GetType()).Select(o => o.Uri).DefaultIfEmpty(0).Max()) + 1;
             Objects.Add(item);
         }
 
@@ -185,15 +183,14 @@ namespace Interop.TRIMSDK
                 Fail("Unknown user field");
                 return;
             }
-            try
-            {
-                _userFields[field.Name] = field.ToStoredValue(value);
-                Ok();
-            }
-            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            object stored = field.TryStoredValue(value);
+            if (stored == null && value != null)
             {
                 Fail(string.Format("'{0}' is not a valid value for {1}", value, field.Name));
+                return;
             }
+            _userFields[field.Name] = stored;
+            Ok();
         }
 
         /// <summary>
