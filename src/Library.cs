@@ -254,10 +254,9 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
             string field_value_uri = "";
             int scratch_number = 0;
 
-            // A value containing " - " is taken as "[name] - [uri]"; the last segment is returned.
-            // Because the flag is OR-ed with having more than one segment, any value with the
-            // separator counts as numeric even when the last segment does not parse, so "Report -
-            // Draft" returns "Draft" with the flag set and a later TryParse yields 0.
+            // A value containing " - " is taken as "[name] - [uri]"; the last segment is returned
+            // when it parses as a number. Otherwise, e.g. "Report - Draft", the whole value is
+            // returned with the flag cleared, to be used as a record number.
             if (field_value.Contains(" - "))
             {
                 string[] split_string = field_value.Split(new string[] { " - " }, StringSplitOptions.None);
@@ -265,7 +264,8 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 {
                     field_value_uri = split_string[split_string.GetUpperBound(0)];
                     uri_is_numeric = int.TryParse(field_value_uri, out scratch_number);
-                    uri_is_numeric = uri_is_numeric | split_string.Length > 1;
+                    uri_is_numeric = uri_is_numeric & split_string.Length > 1;
+                    if (!uri_is_numeric) field_value_uri = field_value;
                 }
             }
             else if (field_value.ToLower().Contains("uri="))

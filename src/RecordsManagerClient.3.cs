@@ -343,7 +343,8 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                     if (checkpassed) {
                         strsurname = fieldarray[idxsurname + 1];
                         // When GIVENNAMES or FORCENEW is absent the index is -1, so index + 1
-                        // reads the first element of the array instead.
+                        // reads the first element of the array instead; an absent FORCENEW is
+                        // not taken as force-new below.
                         strgivennames = fieldarray[idxgivennames + 1];
                         strtype = fieldarray[idxtype + 1];
                         strforentry = fieldarray[idxforentry + 1];
@@ -358,7 +359,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                         isPerson = (strtype.ToUpper() == "PERSON");
 
                         //If forced new has been selected, creates a new location
-                        if (strforentry.Substring(0, 1).ToUpper() != "T") {
+                        if (idxforentry < 0 || strforentry.Substring(0, 1).ToUpper() != "T") {
                             bool ok = false;
                             if (isPerson) {
                                 _debugLog.LogInfoNormalMessage(String.Format("Searching for Surname: {0}, Given Names: {1}", strsurname, strgivennames));
@@ -407,9 +408,6 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                             }
 
                         }
-                        // Once the mandatory checks pass the result is true even when creating a
-                        // new location failed, so location may be null on a true return.
-                        matched = true;
                     } else {
                         _debugLog.LogWarnSevereMessage("Search string is missing 1 or more mandatory field search values");
                         matched = false;

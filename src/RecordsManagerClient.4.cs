@@ -338,9 +338,9 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     }
                     else if (!string.IsNullOrEmpty(locations_split[loc_idx]) && locations_split[loc_idx].Contains("||"))
                     {
-                        // The result of the search is not checked here. A failed search leaves
-                        // location null, which the check below reports as unresolved.
-                        FindLocationByField(locations_split[loc_idx], out location);
+                        // A failed search clears location, which the check below reports as
+                        // unresolved.
+                        if (!FindLocationByField(locations_split[loc_idx], out location)) location = null;
                     }
                     else
                     {
@@ -378,6 +378,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
             {
                 _debugLog.LogException(ex);
                 error_message = ex.Message;
+                ok = false;
             }
 
             return ok;
@@ -419,7 +420,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     id = "ClientLoc";
                     break;
                 case "Current":
-                    id = "OtherLoc";
+                    id = "CurrentLoc";
                     break;
                 case "Home":
                     id = "HomeLoc";

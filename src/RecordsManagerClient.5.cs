@@ -495,7 +495,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     // allowed.
                     for (int i = 0; i < renditions.Count && rendition == null; i++)
                     {
-                        if (renditions.Item(i).Type == btyBaseObjectTypes.btyRecRendition)
+                        if (renditions.Item(i).RenditionType == rtRenditionType.rtOcr)
                         {
                             _debugLog.LogWarnNormalMessage("Found existing rendition");
                             rendition = renditions.Item(i);

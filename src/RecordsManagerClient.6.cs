@@ -1122,15 +1122,20 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     // Try and extract URI value
                     int uri = BarcodeUtil.ExtractUri(barcode_string);
                     _debugLog.LogInfoNormalMessage(@"Getting container using URI: " + uri.ToString());
-                    // A URI with no record can give a null container, which the container check
-                    // below would dereference; the catch turns that into a failure.
                     container = (Record) _database.GetRecord(uri);
+
+                    if (container == null)
+                    {
+                        error_message = string.Format("Get container {0} failed", _database.ErrorMessage);
+                        _debugLog.LogErrorSevereMessage(error_message);
+                        result = false;
+                    }
 
                     // NOTE: When dealing with Record Barcodes that are used as containers, (and IsContainer is false)
                     // the client should select the appropriate 'Import To' option (eg Container Barcode or Record Barcode)
                     // However for convienence we now allow the custom field value (eg 'Container Barcode') to map to a Record Barcode. 
 
-                    if (String.Equals(upload_field.FieldName, "Container Barcode/Record Barcode", StringComparison.CurrentCultureIgnoreCase))
+                    else if (String.Equals(upload_field.FieldName, "Container Barcode/Record Barcode", StringComparison.CurrentCultureIgnoreCase))
                     {
                         _debugLog.LogInfoNormalMessage(@"Checking if the uri is for a container");
 

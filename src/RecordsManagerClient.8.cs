@@ -570,17 +570,15 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                     // field_values has to be at least as long as field_names, or the index goes
                     // out of range and the catch returns false.
-                    for (var i = 0; i < field_names.Length; i++)
+                    for (var i = 0; i < field_names.Length && do_processing; i++)
                     {
                         _debugLog.LogInfoNormalMessage(String.Format("Adding container search clause for field {0}={1}", field_names[i], field_values[i]));
-                        // The return value is ignored. An unknown field or classification adds no
-                        // clause, and the search still runs on the remaining criteria.
-                        AddRecordSearchClause(record_search, field_names[i], field_values[i]);
+                        // An unknown field or classification adds no clause and stops the
+                        // search, so no container is reported.
+                        do_processing = AddRecordSearchClause(record_search, field_names[i], field_values[i]);
 
                         // No And is issued after the first clause because there is nothing to
                         // combine with yet. Each later clause is ANDed onto the running criteria.
-                        // If a clause was skipped, the And combines with fewer clauses than
-                        // intended.
                         if (i != 0) record_search.And();
                     }
 

@@ -886,7 +886,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     else
                     {
                         _debugLog.LogWarnSevereMessage($"Save failed - {rec.ErrorMessage} [{rec.ErrorCode}]");
-                        return new PriraTor.Connectors.HPRecordsManager.Library.Models.DisplayRecordPropertiesForEditResult(TrimActionResult.Success, rec.ErrorMessage);
+                        return new PriraTor.Connectors.HPRecordsManager.Library.Models.DisplayRecordPropertiesForEditResult(TrimActionResult.Error, rec.ErrorMessage);
                     }
                 }
                 else

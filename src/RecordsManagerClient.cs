@@ -668,13 +668,14 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 {
 
                     // The created date is today plus the current hour and minute, with seconds
-                    // dropped; for example 14:37:52 becomes 14:37:00. Hour and minute are read
-                    // from two separate calls to DateTime.Now.
-                    DateTime current = DateTime.Today;
+                    // dropped; for example 14:37:52 becomes 14:37:00. Day, hour and minute come
+                    // from one reading of the clock.
+                    DateTime now = DateTime.Now;
+                    DateTime current = now.Date;
 
                     // Move the hour and minutes forward
-                    current = current.AddHours(DateTime.Now.Hour);
-                    current = current.AddMinutes(DateTime.Now.Minute);
+                    current = current.AddHours(now.Hour);
+                    current = current.AddMinutes(now.Minute);
 
                     // Set the new date
                     trim_record.DateCreated = current;
@@ -747,9 +748,8 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                 break;
                             default:
                                 {
-                                    // An unsupported name marks the create as failed, but the loop
-                                    // keeps going and the Save below still runs, so the fields
-                                    // listed before it have already been saved.
+                                    // An unsupported name marks the create as failed; the loop
+                                    // keeps going, but the Save below is skipped.
                                     error_message = "Currently unsupported SDF field " + field_name;
                                     status = TrimActionResult.Error;
                                     proceed = false;
@@ -757,10 +757,13 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                 break;
                         }
                     }
-                    _debugLog.LogInfoNormalMessage("Saving inherited SDF values");
                     // This save happens before the document and relationship are set, so the
                     // record is already saved even if a later step fails.
-                    trim_record.Save();
+                    if (proceed)
+                    {
+                        _debugLog.LogInfoNormalMessage("Saving inherited SDF values");
+                        trim_record.Save();
+                    }
                 }
                 
                 
@@ -768,8 +771,8 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 {
                     _debugLog.LogInfoNormalMessage("Applying Inherited UDF values");
                     // UDF names use the same "||" format and are looked up in upper case; a field
-                    // that is not found marks the create as failed but does not stop the loop or
-                    // the Save that follows.
+                    // that is not found marks the create as failed and skips the Save that
+                    // follows, but does not stop the loop.
                     string[] list = options.InheritUDFValues.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string s in list)
                     {
@@ -787,8 +790,11 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             proceed = false;
                         }
                     }
-                    _debugLog.LogInfoNormalMessage("Saving inherited UDF values");
-                    trim_record.Save();
+                    if (proceed)
+                    {
+                        _debugLog.LogInfoNormalMessage("Saving inherited UDF values");
+                        trim_record.Save();
+                    }
                 }
 
 

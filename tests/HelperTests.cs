@@ -62,6 +62,8 @@ namespace RecordsManagerClient.Tests
             Assert.Equal(("", 42), (number, uri));
             CommonFunctions.ExtractRecordIdentifierFromValue("D3", out number, out uri);
             Assert.Equal(("D3", 0), (number, uri));
+            CommonFunctions.ExtractRecordIdentifierFromValue("Report - Draft", out number, out uri);
+            Assert.Equal(("Report - Draft", 0), (number, uri));
         }
 
         [Fact]

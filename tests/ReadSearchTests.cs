@@ -188,6 +188,7 @@ namespace RecordsManagerClient.Tests
                 Assert.False(client.RecordExists("", "Folder", "", new[] { new CustomField { Name = "Project Code", Value = "GAMMA" } }, out record_number));
                 Assert.Equal("", record_number);
                 Assert.False(client.RecordExists("", "Folder", "NOPE", fields, out record_number));
+                Assert.False(client.RecordExists("", "Folder", "", new[] { new CustomField { Name = "Shoe Size", Value = "9" } }, out record_number));
             }
         }
 

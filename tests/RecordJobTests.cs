@@ -99,6 +99,12 @@ namespace RecordsManagerClient.Tests
             var stored = TestSupport.StoredRecord(record_info.Uri);
             Assert.Equal(2, stored.AuthorLoc.Uri);
             Assert.Contains(stored.Relationships, r => r.Key == Sdk.rrRecordRelationship.rrIsRelatedTo && r.Value.Uri == parent.Uri);
+
+            int stored_count = Sdk.Store.Instance.All<Sdk.Record>().Count();
+            options.InheritSDFValues = "TITLE||COLOUR";
+            Assert.Equal(TrimActionResult.Error, _client.CreateRecord(IntPtr.Zero, null, options, false, ref _error, out record_info));
+            Assert.Equal("Currently unsupported SDF field COLOUR", _error);
+            Assert.Equal(stored_count, Sdk.Store.Instance.All<Sdk.Record>().Count());
         }
 
         [Fact]
@@ -214,6 +220,21 @@ namespace RecordsManagerClient.Tests
         }
 
         [Fact]
+        public void UploadDocumentResolvesSearchedLocationsOrRefusesThem()
+        {
+            IRecordInfo record_info = Upload(Fields("AutoLoc", "TYPE||Person||SURNAME||Jones||GIVENNAMES||Mary||CONTACTTYPE||Current"));
+            Assert.True(record_info != null, _error);
+            var stored = TestSupport.StoredRecord(record_info.Uri);
+            Assert.Equal(2, Enumerable.Range(0, stored.RecLocations.Count).Select(stored.RecLocations.Item).Single(l => l.RecLocType == Sdk.rlRecordLocationType.rlCurrent).Location.Uri);
+
+            string nameless = "TYPE||Person||SURNAME||||GIVENNAMES||" + Unique("Ann");
+            Assert.Null(Upload(Fields("AuthorLoc", nameless)));
+            Assert.Equal("Set record standard fields failed - Unresolved AuthorLoc location " + nameless, _error);
+            Assert.Null(Upload(Fields("AutoLoc", "TYPE||Person||SURNAME||Jones||GIVENNAMES||Mary||CONTACTTYPE")));
+            Assert.Equal("Set record standard fields failed - Index was outside the bounds of the array.", _error);
+        }
+
+        [Fact]
         public void UploadDocumentRefusesATakenRecordNumber()
         {
             Assert.Null(Upload(Fields("Record Number Pattern", "D3")));
@@ -276,6 +297,11 @@ namespace RecordsManagerClient.Tests
             Assert.Equal(Sdk.rtRenditionType.rtLongevity, rendition.RenditionType);
             Assert.Equal(("Archive copy", "pdf"), (rendition.Description, rendition.Extension));
             Assert.Equal(new[] { "letter" }, StoredRevisions(record.Uri));
+
+            var ocr = new ApplyRecordNotesOptions { AdhocOcrWasPerformed = true, UseOcrFile = true, AdhocOcrText = "scanned text" };
+            Assert.True(_client.AttachVersion(IntPtr.Zero, TestSupport.WriteFile("letter.txt", "scanned"), record.Uri, ocr, false, ref _error, out record_info), _error);
+            var renditions = TestSupport.StoredRecord(record.Uri).RecRenditions;
+            Assert.Equal(new[] { Sdk.rtRenditionType.rtLongevity, Sdk.rtRenditionType.rtOcr }, Enumerable.Range(0, renditions.Count).Select(i => renditions.Item(i).RenditionType).ToArray());
         }
 
         [Fact]
@@ -381,6 +407,7 @@ namespace RecordsManagerClient.Tests
 
             Assert.False(_client.GetOrCreateUploadContainer(Fields("Container Barcode", "L450000002"), "Folder", false, ref _error));
             Assert.Equal("Container Barcode value failed validation - The barcode type 'L' is invalid - 'R' is required", _error);
+            Assert.False(_client.GetOrCreateUploadContainer(Fields("Container Barcode", BarcodeUtil.EncodeValue("R", "45", 99999)), "Folder", false, ref _error));
         }
 
         [Fact]
@@ -404,6 +431,10 @@ namespace RecordsManagerClient.Tests
             var missing = _client.DisplayRecordPropertiesForEdit(new RecordHandle("D99999"), IntPtr.Zero);
             Assert.Equal(TrimActionResult.Error, missing.Result);
             Assert.Equal("Could not find record.", missing.ErrorMessage);
+
+            TestSupport.StoredRecord(record.Uri).LongNumber = "D3";
+            var unsaved = _client.DisplayRecordPropertiesForEdit(new RecordHandle(record.Uri), IntPtr.Zero);
+            Assert.Equal((TrimActionResult.Error, "Record number 'D3' is already in use."), (unsaved.Result, unsaved.ErrorMessage));
         }
 
         #endregion

@@ -371,7 +371,6 @@ namespace Interop.TRIMSDK
     {
         internal RecRenditions Owner;
         internal byte[] Content;
-        public btyBaseObjectTypes Type => btyBaseObjectTypes.btyRecRendition;
         public rtRenditionType RenditionType { get; internal set; }
         public string Description { get; internal set; }
         public string Extension { get; internal set; }
