@@ -1135,7 +1135,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     // the client should select the appropriate 'Import To' option (eg Container Barcode or Record Barcode)
                     // However for convienence we now allow the custom field value (eg 'Container Barcode') to map to a Record Barcode. 
 
-                    else if (String.Equals(upload_field.FieldName, "Container Barcode/Record Barcode", StringComparison.CurrentCultureIgnoreCase))
+                    if (result && String.Equals(upload_field.FieldName, "Container Barcode/Record Barcode", StringComparison.CurrentCultureIgnoreCase))
                     {
                         _debugLog.LogInfoNormalMessage(@"Checking if the uri is for a container");
 
