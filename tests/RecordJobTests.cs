@@ -432,9 +432,10 @@ namespace RecordsManagerClient.Tests
             Assert.Equal(TrimActionResult.Error, missing.Result);
             Assert.Equal("Could not find record.", missing.ErrorMessage);
 
-            TestSupport.StoredRecord(record.Uri).LongNumber = "D3";
+            string taken = NewRecord("Document").Number;
+            TestSupport.StoredRecord(record.Uri).LongNumber = taken;
             var unsaved = _client.DisplayRecordPropertiesForEdit(new RecordHandle(record.Uri), IntPtr.Zero);
-            Assert.Equal((TrimActionResult.Error, "Record number 'D3' is already in use."), (unsaved.Result, unsaved.ErrorMessage));
+            Assert.Equal((TrimActionResult.Error, "Record number '" + taken + "' is already in use."), (unsaved.Result, unsaved.ErrorMessage));
         }
 
         #endregion
