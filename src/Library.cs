@@ -359,9 +359,9 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
             // COM and SEH failures carry an HRESULT, kept so the other process can tell failures
             // apart; for any other exception ErrorCode stays 0.
-            if (ex is COMException ccomEx)
+            if (ex is COMException comEx)
             {
-                errorInfo.ErrorCode = ccomEx.ErrorCode;
+                errorInfo.ErrorCode = comEx.ErrorCode;
             }
             else if (ex is SEHException sehEx)
             {

@@ -221,7 +221,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 } // for each filter
 
                 _debugLog.LogInfoNormalMessage("Iterating search results");
-                var first_record = record_search.GetNext();
+                var current_record = record_search.GetNext();
                 search_results = new List<Interop.TRIMSDK.Record>();
 
                 var iteration_count = 0;
@@ -229,7 +229,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 // The loop stops after max_results records have matched, not after that many
                 // records were read. Records the title filters skip do not count towards the
                 // limit. A max_results of zero or less returns an empty list.
-                while (first_record != null && search_results.Count < max_results)
+                while (current_record != null && search_results.Count < max_results)
                 {
                     bool match_found = true;
 
@@ -245,21 +245,21 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             switch (clause_filter.LogicalOperator)
                             {
                                 case LogicalOperators.And:
-                                    match_found &= clause_filter.Predicate(first_record.Title);
+                                    match_found &= clause_filter.Predicate(current_record.Title);
                                     break;
                                 case LogicalOperators.Or:
-                                    match_found |= clause_filter.Predicate(first_record.Title);
+                                    match_found |= clause_filter.Predicate(current_record.Title);
                                     break;
                             }
                         }
                     }
 
                     if (match_found)
-                        search_results.Add(first_record);
+                        search_results.Add(current_record);
                     else
                         skipped_count++;
 
-                    first_record = record_search.GetNext();
+                    current_record = record_search.GetNext();
                 }
 
                 _debugLog.LogInfoNormalMessage($"Iterated {iteration_count} search results, {skipped_count} were skipped");
@@ -830,10 +830,10 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
         {
             try
             {
-                Interop.TRIMSDK.RecordSearchs journals = _database.MakeRecordSearches();
-                Interop.TRIMSDK.RecordSearch journal = journals.ChooseOneUI(parent_handle.ToInt32());
+                Interop.TRIMSDK.RecordSearchs saved_searches = _database.MakeRecordSearches();
+                Interop.TRIMSDK.RecordSearch saved_search = saved_searches.ChooseOneUI(parent_handle.ToInt32());
 
-                return RecordSearchInfo.FromRecordSearch(journal);
+                return RecordSearchInfo.FromRecordSearch(saved_search);
             }
             catch (System.Exception ex)
             {

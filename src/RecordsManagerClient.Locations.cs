@@ -14,7 +14,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
         /// </summary>
         private bool CreateNewLocation(string location_search, out I.Location location)
         {
-            bool found = false;
+            bool saved = false;
             I.LocAddress location_address_postal = null;
             I.LocAddress location_address_street = null;
             location = null;
@@ -213,13 +213,13 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 if (location.ErrorCode == 0)
                 {
                     _debugLog.LogInfoDetailMessage("Save new location success");
-                    found = true;
+                    saved = true;
                 }
                 else
                 {
                     _debugLog.LogWarnSevereMessage("Save new location failed: " + location.ErrorMessage);
                     Marshal.ReleaseComObject(location);
-                    found = false;
+                    saved = false;
                 }
             }
             catch (Exception ex)
@@ -227,7 +227,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 _debugLog.LogException(ex);
             }
 
-            return found;
+            return saved;
         }
         /// <summary>
         /// An empty or null string gives Unspecified. Otherwise a leading M or F, compared
@@ -773,9 +773,9 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                     I.ActionDef action = null;
                     string action_name = "";
-                    int Name_Days = 0;
-                    int Name_Hours = 0;
-                    int Name_Minutes = 0;
+                    int action_days = 0;
+                    int action_hours = 0;
+                    int action_minutes = 0;
 
                     if (split.Length != 5)
                     {
@@ -791,9 +791,9 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                         action_name = split[0];
                         // int.Parse throws on a non-numeric part. The catch below turns that into
                         // a failure for the whole field.
-                        Name_Days = int.Parse(split[2]);
-                        Name_Hours = int.Parse(split[3]);
-                        Name_Minutes = int.Parse(split[4]);
+                        action_days = int.Parse(split[2]);
+                        action_hours = int.Parse(split[3]);
+                        action_minutes = int.Parse(split[4]);
 
                         _debugLog.LogInfoNormalMessage("Getting action definition:" + action_name);
                         action = _database.GetActionDef(action_name);
@@ -813,12 +813,12 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                         // All zeros keep the action definition's own durations. Otherwise all
                         // three values are written to the fetched definition before it is
                         // attached.
-                        if (Name_Days + Name_Hours + Name_Minutes > 0)
+                        if (action_days + action_hours + action_minutes > 0)
                         {
-                            _debugLog.LogInfoNormalMessage(String.Format("Setting Action Days={0} Hours={1} Minutes={2}", Name_Days, Name_Hours, Name_Minutes));
-                            action.Days = Name_Days;
-                            action.Hours = Name_Hours;
-                            action.Minutes = Name_Minutes;
+                            _debugLog.LogInfoNormalMessage(String.Format("Setting Action Days={0} Hours={1} Minutes={2}", action_days, action_hours, action_minutes));
+                            action.Days = action_days;
+                            action.Hours = action_hours;
+                            action.Minutes = action_minutes;
                         }
 
                         // If the responsible location should be set

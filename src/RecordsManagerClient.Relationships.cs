@@ -27,12 +27,12 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                     // Each entry is "template uri || title || assignee uri"; missing parts come
                     // back as null from ElementAtOrDefault rather than throwing.
                     string[] fieldvalue_split = Regex.Split(wf, @" ?\|\| ?");
-                    string workflow_record_uri = fieldvalue_split.ElementAtOrDefault(0);
+                    string workflow_template = fieldvalue_split.ElementAtOrDefault(0);
                     string workflow_title = fieldvalue_split.ElementAtOrDefault(1);
                     string workflow_assignee_uri = fieldvalue_split.ElementAtOrDefault(2);
                     // Validation stops the whole run at the first bad template, so templates
                     // before it have already created workflows and are not undone.
-                    if (ValidateWorkflowTemplate(workflow_record_uri, ref error_message)) {
+                    if (ValidateWorkflowTemplate(workflow_template, ref error_message)) {
                         _debugLog.LogInfoNormalMessage("Verified workflow template okay");
                     } else {
                         return false;
@@ -58,7 +58,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
 
                     }
 
-                    if (CreateWorkflowFromTemplate(workflow_record_uri, workflow_title, assignee, _record, ref error_message)) {
+                    if (CreateWorkflowFromTemplate(workflow_template, workflow_title, assignee, _record, ref error_message)) {
                         _debugLog.LogInfoNormalMessage("Created workflow from template");
                     } else {
                         return false;
@@ -150,7 +150,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
             return result_record_type_user_fields;
         }
 
-        private void LogUserError(string message) {
+        private void ShowUserError(string message) {
              MessageBox.Show(message);
         }
 
@@ -266,8 +266,8 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
             string strgivennames = "";
             int idxtype = -1;
             string strtype = "";
-            int idxforentry = -1;
-            string strforentry = "";
+            int idxforcenew = -1;
+            string strforcenew = "";
             bool checkpassed = true;
             bool matched = false;
             bool isPerson = false;
@@ -332,7 +332,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                     }
 
                     if (checkpassed) {
-                        idxforentry = Array.FindIndex(fieldarray, t => t.IndexOf("FORCENEW", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                        idxforcenew = Array.FindIndex(fieldarray, t => t.IndexOf("FORCENEW", StringComparison.InvariantCultureIgnoreCase) >= 0);
                         // FORCENEW is not mandatory; the check always passes even when the tag is
                         // missing.
                         checkpassed = true;
@@ -347,7 +347,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                         // not taken as force-new below.
                         strgivennames = fieldarray[idxgivennames + 1];
                         strtype = fieldarray[idxtype + 1];
-                        strforentry = fieldarray[idxforentry + 1];
+                        strforcenew = fieldarray[idxforcenew + 1];
 
                     } else {
                         _debugLog.LogErrorSevereMessage("Invalid query string specified.");
@@ -359,7 +359,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                         isPerson = (strtype.ToUpper() == "PERSON");
 
                         //If forced new has been selected, creates a new location
-                        if (idxforentry < 0 || strforentry.Substring(0, 1).ToUpper() != "T") {
+                        if (idxforcenew < 0 || strforcenew.Substring(0, 1).ToUpper() != "T") {
                             bool ok = false;
                             if (isPerson) {
                                 _debugLog.LogInfoNormalMessage(String.Format("Searching for Surname: {0}, Given Names: {1}", strsurname, strgivennames));

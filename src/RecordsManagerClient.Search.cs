@@ -525,11 +525,11 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 // handle picklists and locations
                 if (field_def.Format == ufUserFieldFormats.ufObject && field_def.ObjectType == btyBaseObjectTypes.btyLocation)
                 {
-                    var dp = "";
-                    var no = 0;
-                    CommonFunctions.GetInfoFromLocationString(field_value, out dp,
-                        out no);
-                    field_value = no.ToString();
+                    var sort_name = "";
+                    var location_uri = 0;
+                    CommonFunctions.GetInfoFromLocationString(field_value, out sort_name,
+                        out location_uri);
+                    field_value = location_uri.ToString();
                 }
 
                 // add the criteria
@@ -936,7 +936,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
             if (SearchForLocations(search_filters, max_results, out List<Location> found_locations, out error_message))
             {
                 // convert the results to ILocationInfo - strip .NET binding, C++ binding not possible so return IList
-                search_results = found_locations.Select(record => LocationInfo.FromLocation(record))
+                search_results = found_locations.Select(location => LocationInfo.FromLocation(location))
                     .Cast<ILocationInfo>().ToList();
                 return true;
             }
@@ -1007,10 +1007,10 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     if (field_def.Format == ufUserFieldFormats.ufObject
                         && field_def.ObjectType == btyBaseObjectTypes.btyLocation)
                     {
-                        var dp = "";
-                        var no = 0;
-                        CommonFunctions.GetInfoFromLocationString(filter.Value, out dp, out no);
-                        field_value = no.ToString();
+                        var sort_name = "";
+                        var location_uri = 0;
+                        CommonFunctions.GetInfoFromLocationString(filter.Value, out sort_name, out location_uri);
+                        field_value = location_uri.ToString();
                     }
 
                     // An unknown field name fails the whole search, rather than just skipping that

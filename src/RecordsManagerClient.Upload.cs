@@ -405,7 +405,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 {
                     if (!MarkRecordAsFinal(record, ref error_message))
                     {
-                        LogUserError("Mark as final failed - " + error_message);
+                        ShowUserError("Mark as final failed - " + error_message);
                         return false;
                     }
                 }
@@ -422,7 +422,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 }
                 else
                 {
-                    LogUserError("Save record failed - " + record.ErrorMessage);
+                    ShowUserError("Save record failed - " + record.ErrorMessage);
                     return false;
                 }
 

@@ -349,7 +349,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 // Loop through all upload fields. Perform assignment based on FieldName (assigned by JSONSettingsConfigurationDialogControl)
                 // To proceed with assigning of fields there must be a valid value and the field must not be flagged as ignored
                 bool ok = true;
-                string actions = "";
+                string field_error_message = "";
                 for (int i = 0; i < upload_fields.Count && ok; i++)
                 {
                     UploadFieldInfo info = upload_fields[i];
@@ -365,7 +365,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             case "AutoLoc":
                                 // AutoLoc is passed with an empty field name, unlike the named
                                 // location fields below that pass their own name.
-                                ok = ApplyLocation("", info.Value, info.SelectedType, record, ref actions);
+                                ok = ApplyLocation("", info.Value, info.SelectedType, record, ref field_error_message);
                                 break;
 
                             case "AddresseeLoc":
@@ -385,11 +385,11 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             case "Custom8Loc":
                             case "Custom9Loc":
                             case "Custom10Loc":
-                                ok = ApplyLocation(info.FieldName, info.Value, info.SelectedType, record, ref actions);
+                                ok = ApplyLocation(info.FieldName, info.Value, info.SelectedType, record, ref field_error_message);
                                 break;
 
                             case "Classification":
-                                ok = ApplyClassificationType(info.FieldName, info.Value, record, ref actions);
+                                ok = ApplyClassificationType(info.FieldName, info.Value, record, ref field_error_message);
                                 break;
 
                             case "External ID":
@@ -409,43 +409,43 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                 break;
 
                             case "Record Access Controls":
-                                ok = SetAccessControls(info.Value, record, ref actions);
+                                ok = SetAccessControls(info.Value, record, ref field_error_message);
                                 break;
 
                             case "Record Action":
-                                ok = ApplyRecordAction(info.FieldName, info.Value, record, ref actions);
+                                ok = ApplyRecordAction(info.FieldName, info.Value, record, ref field_error_message);
                                 break;
 
                             case "Record Is Attached To":
-                                ok = ApplyRecordLink(info.FieldName, info.Value, record, rrRecordRelationship.rrIsAttachmentOf, ref actions);
+                                ok = ApplyRecordLink(info.FieldName, info.Value, record, rrRecordRelationship.rrIsAttachmentOf, ref field_error_message);
                                 break;
 
                             case "Record Is Related To":
                             // The plain and Barcode variants share one relationship; the field
                             // name passed on lets ApplyRecordLink tell them apart.
                             case "Record Barcode Is Related To":
-                                ok = ApplyRecordLink(info.FieldName, info.Value, record, rrRecordRelationship.rrIsRelatedTo, ref actions);
+                                ok = ApplyRecordLink(info.FieldName, info.Value, record, rrRecordRelationship.rrIsRelatedTo, ref field_error_message);
                                 break;
 
                             case "Record Is Redaction Of":
                             case "Record Barcode Is Redaction Of":
-                                ok = ApplyRecordLink(info.FieldName, info.Value, record, rrRecordRelationship.rrRedactionOf, ref actions);
+                                ok = ApplyRecordLink(info.FieldName, info.Value, record, rrRecordRelationship.rrRedactionOf, ref field_error_message);
                                 break;
 
                             case "Retention Schedule":
-                                ok = ApplyRetentionSchedule(info.FieldName, info.Value, record, ref actions);
+                                ok = ApplyRetentionSchedule(info.FieldName, info.Value, record, ref field_error_message);
                                 break;
 
                             case "Security Caveat":
-                                ok = ApplySecurityCaveats(info.FieldName, info.Value, record, ref actions);
+                                ok = ApplySecurityCaveats(info.FieldName, info.Value, record, ref field_error_message);
                                 break;
 
                             case "Security Level":
-                                ok = ApplySecurityLevel(info.FieldName, info.Value, record, ref actions);
+                                ok = ApplySecurityLevel(info.FieldName, info.Value, record, ref field_error_message);
                                 break;
 
                             case "Alternative Container":
-                                ok = ApplyAlternativeContainer(record, info.Value, ref actions);
+                                ok = ApplyAlternativeContainer(record, info.Value, ref field_error_message);
                                 break;
                         }
                     }
@@ -453,7 +453,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                 if (!ok)
                 {
-                    error_message = @"Set record standard fields failed - " + actions;
+                    error_message = @"Set record standard fields failed - " + field_error_message;
                     result = false;
                 }
             }
@@ -478,7 +478,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
             {
                 // Loop through all upload fields. 
                 bool ok = true;
-                string actions = "";
+                string field_error_message = "";
 
                 // As in the main pass, the loop stops at the first failed date.
                 for (int i = 0; i < upload_fields.Count && ok; i++)
@@ -490,11 +490,11 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                         switch (info.FieldName)
                         {
                             case "Date Created":
-                                ok = ApplyRecordDate(info.FieldName, info.Value, record, ref actions);
+                                ok = ApplyRecordDate(info.FieldName, info.Value, record, ref field_error_message);
                                 break;
 
                             case "Date Due":
-                                ok = ApplyRecordDate(info.FieldName, info.Value, record, ref actions);
+                                ok = ApplyRecordDate(info.FieldName, info.Value, record, ref field_error_message);
                                 break;
                         }
                     }
@@ -502,7 +502,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                 if (!ok)
                 {
-                    error_message = @"Set record standard fields before save failed - " + actions;
+                    error_message = @"Set record standard fields before save failed - " + field_error_message;
                     result = false;
                 }
             }
@@ -528,7 +528,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 // TF-13696 - We need to set CurrentLoc after the record has been saved
                 // Loop through all upload fields. 
                 bool ok = true;
-                string actions = "";
+                string field_error_message = "";
 
                 for (int i = 0; i < upload_fields.Count && ok; i++)
                 {
@@ -539,7 +539,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                         switch (info.FieldName)
                         {
                             case "CurrentLoc":
-                                ok = ApplyLocation(info.FieldName, info.Value, info.SelectedType, record, ref actions);
+                                ok = ApplyLocation(info.FieldName, info.Value, info.SelectedType, record, ref field_error_message);
                                 // The flag is raised even when ApplyLocation fails, so
                                 // updated_items means an attempt was made, not that it succeeded.
                                 updated_items = true;
@@ -550,7 +550,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                 if (!ok)
                 {
-                    error_message = @"Set record standard fields after save failed - " + actions;
+                    error_message = @"Set record standard fields after save failed - " + field_error_message;
                     result = false;
                 }
             }
@@ -705,85 +705,85 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     if (!String.IsNullOrWhiteSpace(field.Value))
                     {
                         bool ok = true;
-                        string actions = "";
+                        string field_error_message = "";
 
                         // Names are upper-cased so configured names match regardless of case,
                         // while the mixed-case canonical name is what gets passed on.
                         switch (field.Name.ToUpper())
                         {
                             case "ADDRESSEELOC":
-                                ok = ApplyLocation("AddresseeLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("AddresseeLoc", field.Value, field.Type, container, ref field_error_message);
                                 // Processed is set whenever the name matches, even when the action
                                 // fails, so it marks a field as handled by this pass rather than
                                 // as applied.
                                 field.Processed = true;
                                 break;
                             case "AUTHORLOC":
-                                ok = ApplyLocation("AuthorLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("AuthorLoc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CLIENTLOC":
-                                ok = ApplyLocation("ClientLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("ClientLoc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "HOMELOC":
-                                ok = ApplyLocation("HomeLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("HomeLoc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "OWNERLOC":
-                                ok = ApplyLocation("OwnerLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("OwnerLoc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "OTHERLOC":
-                                ok = ApplyLocation("OtherLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("OtherLoc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM1LOC":
-                                ok = ApplyLocation("Custom1Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom1Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM2LOC":
-                                ok = ApplyLocation("Custom2Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom2Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM3LOC":
-                                ok = ApplyLocation("Custom3Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom3Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM4LOC":
-                                ok = ApplyLocation("Custom4Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom4Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM5LOC":
-                                ok = ApplyLocation("Custom5Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom5Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM6LOC":
-                                ok = ApplyLocation("Custom6Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom6Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM7LOC":
-                                ok = ApplyLocation("Custom7Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom7Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM8LOC":
-                                ok = ApplyLocation("Custom8Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom8Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM9LOC":
-                                ok = ApplyLocation("Custom9Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom9Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CUSTOM10LOC":
-                                ok = ApplyLocation("Custom10Loc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("Custom10Loc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "PRIMARYCONTACTLOC":
-                                ok = ApplyLocation("PrimaryContactLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("PrimaryContactLoc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "CLASSIFICATION":
-                                ok = ApplyClassificationType("Classification", field.Value, container, ref actions);
+                                ok = ApplyClassificationType("Classification", field.Value, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "EXTERNAL ID":
@@ -797,34 +797,34 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                 field.Processed = true;
                                 break;
                             case "RECORD ACTION":
-                                ok = ApplyRecordAction("Record Action", field.Value, container, ref actions);
+                                ok = ApplyRecordAction("Record Action", field.Value, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "RECORD IS ATTACHED TO":
-                                ok = ApplyRecordLink("Record Is Attached To", field.Value, container, rrRecordRelationship.rrIsAttachmentOf, ref actions);
+                                ok = ApplyRecordLink("Record Is Attached To", field.Value, container, rrRecordRelationship.rrIsAttachmentOf, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "RECORD IS RELATED TO":
-                                ok = ApplyRecordLink("Record Is Related To", field.Value, container, rrRecordRelationship.rrIsRelatedTo, ref actions);
+                                ok = ApplyRecordLink("Record Is Related To", field.Value, container, rrRecordRelationship.rrIsRelatedTo, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "RECORD IS REDACTION OF":
-                                ok = ApplyRecordLink("Record Is Redaction Of", field.Value, container, rrRecordRelationship.rrRedactionOf, ref actions);
+                                ok = ApplyRecordLink("Record Is Redaction Of", field.Value, container, rrRecordRelationship.rrRedactionOf, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "SECURITY CAVEAT":
-                                ok = ApplySecurityCaveats("Security Caveat", field.Value, container, ref actions);
+                                ok = ApplySecurityCaveats("Security Caveat", field.Value, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                             case "SECURITY LEVEL":
-                                ok = ApplySecurityLevel("Security Level", field.Value, container, ref actions);
+                                ok = ApplySecurityLevel("Security Level", field.Value, container, ref field_error_message);
                                 field.Processed = true;
                                 break;
                         }
 
                         if (!ok)
                         {
-                            error_message = @"Set container standard fields failed - " + actions;
+                            error_message = @"Set container standard fields failed - " + field_error_message;
                             return false;
                         }
                     }
@@ -854,12 +854,12 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     if (!String.IsNullOrWhiteSpace(field.Value))
                     {
                         bool ok = true;
-                        string actions = "";
+                        string field_error_message = "";
 
                         switch (field.Name.ToUpper())
                         {
                             case "CURRENTLOC":
-                                ok = ApplyLocation("CurrentLoc", field.Value, field.Type, container, ref actions);
+                                ok = ApplyLocation("CurrentLoc", field.Value, field.Type, container, ref field_error_message);
                                 field.Processed = true;
                                 // As for records, this is raised whether or not ApplyLocation
                                 // succeeds, and it is never reset to false.
@@ -869,7 +869,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 
                         if (!ok)
                         {
-                            error_message = @"Set container standard fields after save failed - " + actions;
+                            error_message = @"Set container standard fields after save failed - " + field_error_message;
                             return false;
                         }
                     }
