@@ -160,8 +160,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 caveat_names = new string[security_caveats.Length];
                 for (int i = 0; i < security_caveats.Length; i++)
                 {
-                    ISecurityCaveatInfo info = security_caveats[i];
-                    caveat_names[i] = info.Name;
+                    caveat_names[i] = security_caveats[i].Name;
                 }
 
                 // Names are joined with "|||"; a null or empty array yields "" rather than null. A

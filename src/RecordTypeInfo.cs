@@ -27,7 +27,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
 				Uri = Convert.ToInt32(record_type.Uri),
 				AllowReplace = record_type.AllowReplace,
 				AllowVersions = record_type.AllowVersions,
-				HasElectronicStore = (int)record_type.StoreType != 0
+				HasElectronicStore = record_type.StoreType != 0
 			};
 
 			return (record_type_info);

@@ -338,7 +338,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
         {
             try
             {
-                var classifications = (Interop.TRIMSDK.IClassifications)_database.MakeClassifications();
+                var classifications = _database.MakeClassifications();
 
                 Interop.TRIMSDK.RecordType record_type = null;
                 if (!string.IsNullOrEmpty(record_type_name))
@@ -389,7 +389,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
         {
             try
             {
-                Interop.TRIMSDK.IClassifications classifications = (Interop.TRIMSDK.IClassifications)_database.MakeClassifications();
+                Interop.TRIMSDK.Classifications classifications = _database.MakeClassifications();
 
                 classifications.SetPurposeFilter(Interop.TRIMSDK.cpClassificationPurpose.cpRecordSelection, null);
                 classifications.SelectAll();

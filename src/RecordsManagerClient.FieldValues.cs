@@ -179,8 +179,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                 success_field_processing = BarcodeUtil.Validate(field_value, "L", CurrentDatabaseID, ref error_message);
                                 if (success_field_processing)
                                 {
-                                    int uriValue = BarcodeUtil.ExtractUri(field_value);
-                                    location_data = uriValue.ToString();
+                                    location_data = BarcodeUtil.ExtractUri(field_value).ToString();
                                 }
                             }
 
@@ -777,7 +776,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 case "JOBNUMBER":
                     return workflow.JobNumber;
                 default:
-                    return GetObjectPropertyValue((IBaseObject)(object)workflow, property_name);
+                    return GetObjectPropertyValue((IBaseObject)workflow, property_name);
             }
         }
 

@@ -721,7 +721,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                 }
                                 else
                                 {
-                                    parsed_locations[j] = (string)access_location.Uri.ToString();
+                                    parsed_locations[j] = access_location.Uri.ToString();
                                 }
                             }
 

@@ -281,7 +281,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library {
                 // index + 1.
                 string[] fieldarray = location_search.Split(new string[] { "||" }, StringSplitOptions.None);
 
-                Locations locations = _database.MakeLocations() as Locations;
+                Locations locations = _database.MakeLocations();
 
                 // Search by ID number
                 idxid = Array.FindIndex(fieldarray, t => t.IndexOf("IDNUMBER", StringComparison.InvariantCultureIgnoreCase) >= 0);

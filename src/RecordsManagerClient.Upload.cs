@@ -138,8 +138,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                 return "";
             }
 
-            Location location = contacts[item_index];
-            return GetLocationPropertyValue(location, property_name);
+            return GetLocationPropertyValue(contacts[item_index], property_name);
         }
 
         /// <summary>

@@ -171,7 +171,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     _debugLog.LogInfoDetailMessage("Creating record using specified record type");
                     // The record is created only after both checks pass, so no new record exists
                     // when validation fails.
-                    record = (Record)this._database.NewRecord(type_object);
+                    record = this._database.NewRecord(type_object);
 
                     // Apply long number pattern if specified
                     if (!string.IsNullOrEmpty(record_number))
@@ -1055,12 +1055,12 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     _debugLog.LogInfoNormalMessage("Getting container using URI: " + field_value);
                     // Int32.Parse throws for a value outside the int range, which the catch below
                     // turns into a failed lookup.
-                    container = (Record)_database.GetRecord(Int32.Parse(field_value));
+                    container = _database.GetRecord(Int32.Parse(field_value));
                 }
                 else
                 {
                     _debugLog.LogInfoNormalMessage("Getting container using Number: " + field_value);
-                    container = (Record)_database.GetRecord(field_value);
+                    container = _database.GetRecord(field_value);
                 }
 
                 if (container == null)
@@ -1122,7 +1122,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     // Try and extract URI value
                     int uri = BarcodeUtil.ExtractUri(barcode_string);
                     _debugLog.LogInfoNormalMessage(@"Getting container using URI: " + uri.ToString());
-                    container = (Record) _database.GetRecord(uri);
+                    container = _database.GetRecord(uri);
 
                     if (container == null)
                     {

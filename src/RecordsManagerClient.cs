@@ -305,8 +305,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     // A change of format is only logged; it never stops the replacement.
                     if (String.Compare(trim_record.Extension, check_ext, true) != 0)
                     {
-                        string msg = "Your new document is changing the file type from " + trim_record.Extension.ToUpper() + " to " + check_ext.ToUpper();
-                        _debugLog.LogInfoNormalMessage(msg);
+                        _debugLog.LogInfoNormalMessage("Your new document is changing the file type from " + trim_record.Extension.ToUpper() + " to " + check_ext.ToUpper());
                     }
                 }
                 
@@ -505,8 +504,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                         check_ext = check_ext.TrimStart('.');
                         if (String.Compare(trim_record.Extension, check_ext, true) != 0)
                         {
-                            string msg = "Your new document is changing the file type from " + trim_record.Extension.ToUpper() + " to " + check_ext.ToUpper();
-                            _debugLog.LogInfoNormalMessage(msg);
+                            _debugLog.LogInfoNormalMessage("Your new document is changing the file type from " + trim_record.Extension.ToUpper() + " to " + check_ext.ToUpper());
                         }
                     }
                 }
@@ -780,8 +778,8 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                         FieldDefinition field_def = _database.GetFieldDefinition(user_field_name);
                         if (field_def != null)
                         {
-                            _debugLog.LogInfoNormalMessage("Inheriting UDF value " + ((Interop.TRIMSDK.IRecord)parent_record).GetUserField(field_def) + " for field " + user_field_name + " from existing record " + parent_record.Number);
-                            ((Interop.TRIMSDK.IRecord)trim_record).SetUserField(field_def, ((Interop.TRIMSDK.IRecord)parent_record).GetUserField(field_def));
+                            _debugLog.LogInfoNormalMessage("Inheriting UDF value " + parent_record.GetUserField(field_def) + " for field " + user_field_name + " from existing record " + parent_record.Number);
+                            trim_record.SetUserField(field_def, parent_record.GetUserField(field_def));
                         }
                         else
                         {

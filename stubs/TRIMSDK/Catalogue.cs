@@ -193,7 +193,7 @@ namespace Interop.TRIMSDK
         public RecordType RecordType { get; internal set; }
     }
 
-    public class Classifications : TrimCollection<Classification>, IClassifications, Interop.TRIMSDK82.Classifications
+    public class Classifications : TrimCollection<Classification>, Interop.TRIMSDK82.Classifications
     {
         private RecordType _purposeRecordType;
         private string _searchString;

@@ -56,14 +56,6 @@ namespace Interop.TRIMSDK
         int Uri { get; }
     }
 
-    public interface IClassifications
-    {
-        void SetPurposeFilter(cpClassificationPurpose purpose, RecordType record_type);
-        void SelectTopLevels();
-        void SelectAll();
-        Classification ChooseOneUI(int parent_window);
-    }
-
     public interface IActionDef
     {
         string ActionName { get; }
