@@ -105,7 +105,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                     }
                     else if (container_fields.Length == 3)
                     {
-                        string sub_fields = container_fields[2];
+                        string record_number = container_fields[2];
                         bool done = false;
                         
                         // The prefix check is case sensitive, so "sbrn(" is treated as a plain
@@ -113,11 +113,11 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                         // this check has passed.
                         if (container_fields[2].StartsWith("SBRN("))
                         {
-                            sub_fields = Regex.Replace(sub_fields, "^SBRN", "", RegexOptions.IgnoreCase);
+                            record_number = Regex.Replace(record_number, "^SBRN", "", RegexOptions.IgnoreCase);
                             // Removes every leading and trailing parenthesis, so "SBRN(123)"
                             // becomes "123". Without a closing parenthesis, "SBRN(123" also
                             // becomes "123".
-                            sub_fields = sub_fields.Trim(new char[] { '(', ')' });
+                            record_number = record_number.Trim(new char[] { '(', ')' });
                             // Format "<doctype>||<container_title>||SBRN<record_number>" return existing container
                             _debugLog.LogInfoNormalMessage("Preforming GetExistingContainerByRecordNumber");
                             // Marks the record-number path as handled so the title lookup below is
@@ -125,11 +125,11 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             done = true;
                             // When no container has this record number, a new container is created
                             // with that number, and the title is used only for the creation.
-                            if (GetExistingContainerByRecordNumber(sub_fields, ref container) == false)
+                            if (GetExistingContainerByRecordNumber(record_number, ref container) == false)
                             {
                                 if (create_missing_containers)
                                 {
-                                    created_container = CreateNewContainer(upload_fields, doctype, parent_container_number, container_title, sub_fields, ref container, ref error_message);
+                                    created_container = CreateNewContainer(upload_fields, doctype, parent_container_number, container_title, record_number, ref container, ref error_message);
                                     if (created_container == false)
                                     {
                                         error_message = "Create new container failed - " + error_message;
@@ -139,7 +139,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                                 }
                                 else
                                 {
-                                    error_message = string.Format("Search by record number found no existing container with record number = {0}", sub_fields);
+                                    error_message = string.Format("Search by record number found no existing container with record number = {0}", record_number);
                                     _debugLog.LogWarnSevereMessage(error_message);
                                     b_result = false;
                                 }
@@ -156,7 +156,7 @@ namespace PriraTor.Connectors.HPRecordsManager.Library
                             {
                                 if (create_missing_containers)
                                 {
-                                    created_container = CreateNewContainer(upload_fields, doctype, parent_container_number, container_title, sub_fields, ref container, ref error_message);
+                                    created_container = CreateNewContainer(upload_fields, doctype, parent_container_number, container_title, record_number, ref container, ref error_message);
                                     if (created_container == false)
                                     {
                                         error_message = "Create new container failed - " + error_message;
